@@ -6,6 +6,8 @@ namespace CorporaAggregate
 {
     class Program
     {
+        static readonly string ConnectionString = Environment.GetEnvironmentVariable("CORPORA_DB") ?? "DATA SOURCE=sql-main.example;UID=<DB_USER>;PWD=<DB_PASSWORD>;DATABASE=Corpora_6;";
+
         static void Main(string[] args)
         {
             DataTable dt = new DataTable();
@@ -14,7 +16,7 @@ namespace CorporaAggregate
             {
                 string sqlCmd;
                 sqlCmd = "select * from categories_tokens_real_wide";
-                using (SqlConnection sqlConnection = new SqlConnection("DATA SOURCE=sql-main.example;UID=<DB_USER>;PWD=<DB_PASSWORD>;DATABASE=Corpora_6;"))
+                using (SqlConnection sqlConnection = new SqlConnection(ConnectionString))
                 {
                     sqlConnection.Open();
 
@@ -43,7 +45,7 @@ namespace CorporaAggregate
             {
                 string sqlCmd;
                 sqlCmd = "select * from categories_tribe_top3 where categoryid in (select id from categories where depth between 1 and 3)";
-                using (SqlConnection sqlConnection = new SqlConnection("DATA SOURCE=sql-main.example;UID=<DB_USER>;PWD=<DB_PASSWORD>;DATABASE=Corpora_6;"))
+                using (SqlConnection sqlConnection = new SqlConnection(ConnectionString))
                 {
                     sqlConnection.Open();
 
