@@ -14,8 +14,7 @@ namespace CorporaAggregate
             DataTable dt1 = new DataTable();
             try
             {
-                string sqlCmd;
-                sqlCmd = "select * from categories_tokens_real_wide";
+                string sqlCmd = "select * from categories_tokens_real_wide";
                 using (SqlConnection sqlConnection = new SqlConnection(ConnectionString))
                 {
                     sqlConnection.Open();
@@ -43,8 +42,7 @@ namespace CorporaAggregate
 
             try
             {
-                string sqlCmd;
-                sqlCmd = "select * from categories_tribe_top3 where categoryid in (select id from categories where depth between 1 and 3)";
+                string sqlCmd = "select * from categories_tribe_top3 where categoryid in (select id from categories where depth between 1 and 3)";
                 using (SqlConnection sqlConnection = new SqlConnection(ConnectionString))
                 {
                     sqlConnection.Open();
